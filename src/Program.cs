@@ -7,6 +7,15 @@ using System.Drawing;
 
 namespace HourlyChimeTray
 {
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new TrayApplicationContext());
+        }
+    }
+
     public class TrayApplicationContext : ApplicationContext
     {
         private NotifyIcon trayIcon;
